@@ -362,11 +362,11 @@ namespace Quad
 						Console.WriteLine("_EncoderManagerWorker SCAN : 73fifty file refresh started");
 						if (managerStatusCallback != null)
 						{
-							int messages = ix_encoders[encIx].ix_ImageFileList.Count+ix_encoders[encIx].videoFileList.Count;
+							int messages = ix_encoders[encIx].imageFileList.Count+ix_encoders[encIx].videoFileList.Count;
 							managerStatusCallback(eWorkerState.E7350_FileListLoading, "73fifty file refresh started", messages);
 						}
 						if (ix_encoders[encIx].RefreshFileList()) {
-							int messages = ix_encoders[encIx].ix_ImageFileList.Count+ix_encoders[encIx].videoFileList.Count;
+							int messages = ix_encoders[encIx].imageFileList.Count+ix_encoders[encIx].videoFileList.Count;
 							m_encoderStateScanning = false;
 							Console.WriteLine("_EncoderManagerWorker SCAN : 73fifty file refresh successful {0} files found", messages);
 							if (managerStatusCallback != null)
@@ -1051,9 +1051,9 @@ namespace Quad
 				sFileTemplate += aEncoderFilename;
 			}
 			if (aIsVideo)
-				retVal = aEncoderConfig.basePath+"\\"+zenmerexTools.parseTemplate(sFileTemplate, propBag) + ".mpg";
+				retVal = System.IO.Path.Combine(aEncoderConfig.basePath, zenmerexTools.parseTemplate(sFileTemplate, propBag) + ".mpg");
 			else 
-				retVal = aEncoderConfig.baseStillPath+"\\"+zenmerexTools.parseTemplate(sFileTemplate, propBag) + ".jpg";
+				retVal = System.IO.Path.Combine(aEncoderConfig.baseStillPath, zenmerexTools.parseTemplate(sFileTemplate, propBag) + ".jpg");
 			return retVal;
 		}
 		
