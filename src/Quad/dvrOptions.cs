@@ -253,6 +253,18 @@ namespace Quad
 				gs_fileTimeFormat = value;
 			}
 		}
+		public string usbDrive
+		{
+			get
+			{
+				return gs_usbDrive;
+			}
+			set
+			{
+				gs_usbDrive = value;
+			}
+		}
+
 		public string appBasePath
 		{
 			get
@@ -317,6 +329,7 @@ namespace Quad
 		private string gs_timeFormat = "HHmmssff"; 
 
 		public string gs_file_base = ""; // variable base path for files - write access
+		private string gs_usbDrive = "E:\\"; // drive the box switches the encoder's USB storage through to
 				
 	
 
@@ -403,6 +416,7 @@ namespace Quad
 			gl_runAutoMaxFilesToCopy = ZENMEREXRegistry.getInt(a_regKey, a_registryBase, "gl_runAutoMaxFilesToCopy", 10);
 
 			gs_file_base = ZENMEREXRegistry.getString(a_regKey, a_registryBase, "gs_file_base", "C:\\video");
+			gs_usbDrive = ZENMEREXRegistry.getString(a_regKey, a_registryBase, "gs_usbDrive", "E:\\");
 
 			gb_alwaysOnTop = ZENMEREXRegistry.getBool(a_regKey, a_registryBase, "gb_alwaysOnTop", false);
 			gs_logoImage = ZENMEREXRegistry.getString(a_regKey, a_registryBase, "gs_logoImage", "");
@@ -571,6 +585,7 @@ namespace Quad
 			ZENMEREXRegistry.setLong(a_key, a_keyPath, "gl_runAutoMaxFilesToCopy", gl_runAutoMaxFilesToCopy);
 
 			ZENMEREXRegistry.setString(a_key, a_keyPath, "gs_file_base", gs_file_base);
+			ZENMEREXRegistry.setString(a_key, a_keyPath, "gs_usbDrive", gs_usbDrive);
 			ZENMEREXRegistry.setString(a_key, a_keyPath, "gs_logoImage", gs_logoImage);
 			ZENMEREXRegistry.setBool(a_key, a_keyPath, "gb_alwaysOnTop", gb_alwaysOnTop);
 			ZENMEREXRegistry.setBool(a_key, a_keyPath, "gb_allowResize", gb_allowResize);
