@@ -41,7 +41,7 @@ namespace Quad
 		
 		const string VIDEO_EXT = ".mpg";
 		const string IMAGE_EXT = ".jpg";
-		const int TRANSFER_CHUNK = 65536;
+		const int TRANSFER_CHUNK = 1048576;
 		
 		int ii_encoderId;
 		string is_drivePath;

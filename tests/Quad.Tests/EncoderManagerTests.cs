@@ -168,7 +168,7 @@ namespace Quad.Tests
 		[Fact]
 		public void AbortCancelsTheCopyAndRemovesThePartialFile()
 		{
-			Recording("big.mpg", 1000000);
+			Recording("big.mpg", 3000000);
 			Connect();
 			Scan();
 			Item("big").markedForCopy = true;
