@@ -38,6 +38,7 @@ namespace Quad
 			this.btnDownload = new System.Windows.Forms.Button();
 			this.btnDelete = new System.Windows.Forms.Button();
 			this.btnAbort = new System.Windows.Forms.Button();
+			this.btnAuto = new System.Windows.Forms.Button();
 			this.lvFiles = new System.Windows.Forms.ListView();
 			this.colFile = new System.Windows.Forms.ColumnHeader();
 			this.colType = new System.Windows.Forms.ColumnHeader();
@@ -45,8 +46,10 @@ namespace Quad
 			this.colSize = new System.Windows.Forms.ColumnHeader();
 			this.colLocal = new System.Windows.Forms.ColumnHeader();
 			this.pbCopy = new System.Windows.Forms.ProgressBar();
+			this.lblProgress = new System.Windows.Forms.Label();
 			this.lbStatus = new System.Windows.Forms.ListBox();
 			this.tmrUsb = new System.Windows.Forms.Timer(this.components);
+			this.tmrAuto = new System.Windows.Forms.Timer(this.components);
 			((System.ComponentModel.ISupportInitialize)(this.pbLogo)).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -130,6 +133,16 @@ namespace Quad
 			this.btnAbort.Text = "Abort";
 			this.btnAbort.Click += new System.EventHandler(this.btnAbort_Click);
 			// 
+			// btnAuto
+			// 
+			this.btnAuto.Location = new System.Drawing.Point(540, 98);
+			this.btnAuto.Name = "btnAuto";
+			this.btnAuto.Size = new System.Drawing.Size(96, 30);
+			this.btnAuto.TabIndex = 8;
+			this.btnAuto.Text = "Auto";
+			this.btnAuto.TextImageRelation = System.Windows.Forms.TextImageRelation.ImageBeforeText;
+			this.btnAuto.Click += new System.EventHandler(this.btnAuto_Click);
+			// 
 			// lvFiles
 			// 
 			this.lvFiles.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
@@ -179,12 +192,20 @@ namespace Quad
 			// 
 			// pbCopy
 			// 
-			this.pbCopy.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-			| System.Windows.Forms.AnchorStyles.Right)));
+			this.pbCopy.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
 			this.pbCopy.Location = new System.Drawing.Point(12, 400);
 			this.pbCopy.Name = "pbCopy";
-			this.pbCopy.Size = new System.Drawing.Size(624, 20);
+			this.pbCopy.Size = new System.Drawing.Size(300, 20);
 			this.pbCopy.TabIndex = 10;
+			// 
+			// lblProgress
+			// 
+			this.lblProgress.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
+			| System.Windows.Forms.AnchorStyles.Right)));
+			this.lblProgress.Location = new System.Drawing.Point(318, 403);
+			this.lblProgress.Name = "lblProgress";
+			this.lblProgress.Size = new System.Drawing.Size(318, 17);
+			this.lblProgress.TabIndex = 12;
 			// 
 			// lbStatus
 			// 
@@ -200,6 +221,10 @@ namespace Quad
 			this.tmrUsb.Interval = 1000;
 			this.tmrUsb.Tick += new System.EventHandler(this.tmrUsb_Tick);
 			// 
+			// tmrAuto
+			// 
+			this.tmrAuto.Tick += new System.EventHandler(this.tmrAuto_Tick);
+			// 
 			// MainApp
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -214,8 +239,10 @@ namespace Quad
 			this.Controls.Add(this.btnDownload);
 			this.Controls.Add(this.btnDelete);
 			this.Controls.Add(this.btnAbort);
+			this.Controls.Add(this.btnAuto);
 			this.Controls.Add(this.lvFiles);
 			this.Controls.Add(this.pbCopy);
+			this.Controls.Add(this.lblProgress);
 			this.Controls.Add(this.lbStatus);
 			this.Name = "MainApp";
 			this.Load += new System.EventHandler(this.MainApp_Load);
@@ -236,6 +263,7 @@ namespace Quad
 		private System.Windows.Forms.Button btnDownload;
 		private System.Windows.Forms.Button btnDelete;
 		private System.Windows.Forms.Button btnAbort;
+		private System.Windows.Forms.Button btnAuto;
 		private System.Windows.Forms.ListView lvFiles;
 		private System.Windows.Forms.ColumnHeader colFile;
 		private System.Windows.Forms.ColumnHeader colType;
@@ -243,7 +271,9 @@ namespace Quad
 		private System.Windows.Forms.ColumnHeader colSize;
 		private System.Windows.Forms.ColumnHeader colLocal;
 		private System.Windows.Forms.ProgressBar pbCopy;
+		private System.Windows.Forms.Label lblProgress;
 		private System.Windows.Forms.ListBox lbStatus;
 		private System.Windows.Forms.Timer tmrUsb;
+		private System.Windows.Forms.Timer tmrAuto;
 	}
 }

@@ -18,6 +18,8 @@ namespace Quad
 		
 		bool m_usbPresent = false;
 		int ii_encoderConnected = 0;	// encoder the window connected, 0 for none
+		int ii_autoEncoder = 0;		// encoder of the auto run in progress, 0 for none
+		bool ib_autoMode = false;
 		
 		public MainApp()
 		{
@@ -57,12 +59,14 @@ namespace Quad
 				m_encoderManager.attachEncoder(encId, ref encoder);
 				_showEncoderState(encId, Properties.Resources.encOffline, "offline");
 			}
+			tmrAuto.Interval = (int)(m_options.encoderPollInterval * 1000);
 			tmrUsb.Start();
 		}
 		
 		private void MainApp_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			tmrUsb.Stop();
+			tmrAuto.Stop();
 			m_encoderManager.shutdown(true);
 			m_lcdUsb.shutdown(true);
 			if (WindowState == FormWindowState.Normal)
@@ -105,8 +109,18 @@ namespace Quad
 		{
 			int encId = ii_encoderConnected;
 			Encoder_manager.emProgress progress = obj as Encoder_manager.emProgress;
-			_showMessage(StatusMessage);
-			m_lcdUsb.WriteToLcd(StatusMessage);
+			// the progress of each chunk copied (with its size) shows beside the progress bar,
+			// the other messages in the list and on the box's LCD (it takes 150ms a line)
+			if (progress != null && progress.fileSize > 0)
+			{
+				lblProgress.Text = StatusMessage;
+				m_log.log(syslog.logLevels.LEVEL_INFO, StatusMessage);
+			}
+			else
+			{
+				_showMessage(StatusMessage);
+				m_lcdUsb.WriteToLcd(StatusMessage);
+			}
 			switch (signalledState)
 			{
 				case Encoder_manager.eWorkerState.E7350_ConnectProgress:
@@ -114,10 +128,14 @@ namespace Quad
 					break;
 				case Encoder_manager.eWorkerState.E7350_Connected:
 					_showEncoderState(encId, Properties.Resources.encOnline, "online");
-					_scan();
+					if (ii_autoEncoder != 0 && !ib_autoMode)
+						_disconnectEncoder(encId);
+					else
+						_scan();
 					break;
 				case Encoder_manager.eWorkerState.E7350_ConnectFailed:
 					_showEncoderState(encId, Properties.Resources.encError, "connect failed");
+					_autoStepFailed(encId, StatusMessage);
 					break;
 				case Encoder_manager.eWorkerState.E7350_FileListLoading:
 					_showEncoderState(encId, Properties.Resources.encSync, "scanning");
@@ -125,9 +143,14 @@ namespace Quad
 				case Encoder_manager.eWorkerState.E7350_FileListLoaded:
 					_showEncoderState(encId, Properties.Resources.encOnline, "online");
 					_fillFileList();
+					if (ii_autoEncoder != 0 && ib_autoMode)
+						_autoDownloadNew();
+					else if (ii_autoEncoder != 0)
+						_disconnectEncoder(encId);
 					break;
 				case Encoder_manager.eWorkerState.E7350_FileListFailed:
 					_showEncoderState(encId, Properties.Resources.encError, "scan failed");
+					_autoStepFailed(encId, StatusMessage);
 					break;
 				case Encoder_manager.eWorkerState.E7350_VideoCopyProgress:
 				case Encoder_manager.eWorkerState.E7350_ImageCopyProgress:
@@ -156,6 +179,10 @@ namespace Quad
 					pbCopy.Value = 0;
 					_saveFileNumbers(_encoderConfig(encId));
 					_showEncoderState(encId, Properties.Resources.encOnline, "online");
+					if (signalledState == Encoder_manager.eWorkerState.E7350_CopySchedError)
+						_autoStepFailed(encId, StatusMessage);
+					else if (ii_autoEncoder != 0)
+						_disconnectEncoder(encId);
 					break;
 				case Encoder_manager.eWorkerState.E7350_DeleteSchedStarted:
 				case Encoder_manager.eWorkerState.E7350_VideoDeleting:
@@ -173,6 +200,8 @@ namespace Quad
 					_showEncoderState(encId, Properties.Resources.encOffline, "offline");
 					lvFiles.Items.Clear();
 					ii_encoderConnected = 0;
+					if (ii_autoEncoder != 0)
+						_autoNext();
 					break;
 			}
 		}
@@ -308,6 +337,75 @@ namespace Quad
 			string target = Encoder_manager.makeNameFromTemplate(m_options, encConfig, ii_encoderConnected, _isVideo(lvi), item.encoderFilename, item.sCreateDate, item.sizeOrDuration);
 			_saveFileNumbers(encConfig);
 			m_encoderManager.downloadItem(ii_encoderConnected, item.encoderFilename, target, _isVideo(lvi), false);
+		}
+		
+		private void btnAuto_Click(object sender, EventArgs e)
+		{
+			ib_autoMode = !ib_autoMode;
+			if (ib_autoMode)
+			{
+				tmrAuto.Start();
+				_autoRun();
+			}
+			else
+			{
+				tmrAuto.Stop();
+				btnAuto.Image = null;
+				// the run disconnects at its next step
+				if (ii_autoEncoder != 0)
+					m_encoderManager.abortDownload(ii_autoEncoder);
+			}
+		}
+		
+		private void tmrAuto_Tick(object sender, EventArgs e)
+		{
+			_autoRun();
+		}
+		
+		// auto harvest : each auto enabled encoder in turn, unless a run or a user's connection is in progress
+		void _autoRun()
+		{
+			if (ii_autoEncoder != 0 || ii_encoderConnected != 0)
+				return;
+			btnAuto.Image = Properties.Resources.autoSchedule;
+			_autoNext();
+		}
+		
+		// connects the next auto enabled encoder after ii_autoEncoder, the run ends after the last
+		void _autoNext()
+		{
+			int encId = ii_autoEncoder;
+			ii_autoEncoder = 0;
+			while (ib_autoMode && ++encId <= Encoder_manager.MAX_ENCODERS)
+			{
+				if (_encoderConfig(encId).autoEnabled && _connectEncoder(encId))
+				{
+					ii_autoEncoder = encId;
+					return;
+				}
+			}
+		}
+		
+		void _autoDownloadNew()
+		{
+			Encoder_73fifty encoder = m_encoderManager.getSelectedEncoder;
+			foreach (Encoder_73fifty.mediaItem_t item in encoder.videoFileList)
+				item.markedForCopy = item.isNew;
+			foreach (Encoder_73fifty.mediaItem_t item in encoder.imageFileList)
+				item.markedForCopy = item.isNew;
+			m_encoderManager.maxFileCopyPerSession = m_options.runAutoMaxFilesToCopy;
+			if (!m_encoderManager.downloadSelected(ii_autoEncoder, m_options, false, false))
+				_autoStepFailed(ii_autoEncoder, m_encoderManager.LastErrorMessage);
+		}
+		
+		void _autoStepFailed(int encId, string aMessage)
+		{
+			if (ii_autoEncoder == 0)
+				return;
+			if (ib_autoMode)
+				btnAuto.Image = Properties.Resources.autoAlarm;
+			m_log.log(syslog.logLevels.LEVEL_ERROR, "auto harvest of encoder " + encId.ToString() + " failed : " + aMessage);
+			_disconnectEncoder(encId);
 		}
 		
 		// delete key : delete that file now
