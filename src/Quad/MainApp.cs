@@ -177,7 +177,8 @@ namespace Quad
 				case Encoder_manager.eWorkerState.E7350_CopySchedFinished:
 				case Encoder_manager.eWorkerState.E7350_CopySchedError:
 					pbCopy.Value = 0;
-					_saveFileNumbers(_encoderConfig(encId));
+					if (encId > 0)
+						_saveFileNumbers(_encoderConfig(encId));
 					_showEncoderState(encId, Properties.Resources.encOnline, "online");
 					if (signalledState == Encoder_manager.eWorkerState.E7350_CopySchedError)
 						_autoStepFailed(encId, StatusMessage);
@@ -322,6 +323,9 @@ namespace Quad
 		
 		private void btnAbort_Click(object sender, EventArgs e)
 		{
+			// the manager's abortDownload takes the encoder of its driver
+			if (ii_encoderConnected == 0)
+				return;
 			if (!m_encoderManager.abortDownload(ii_encoderConnected))
 				_showMessage(m_encoderManager.LastErrorMessage);
 		}
