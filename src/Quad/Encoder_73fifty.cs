@@ -146,18 +146,13 @@ namespace Quad
 					}
 				}
 			}
-			catch (IOException e)
+			catch (Exception e)
 			{
 				Console.WriteLine("_transferFile : {0} -> {1} failed : {2}", aFilename, aTarget, e.Message);
 				// ERROR_HANDLE_DISK_FULL or ERROR_DISK_FULL
 				int err = e.HResult & 0xFFFF;
-				if (err == 39 || err == 112)
+				if (e is IOException && (err == 39 || err == 112))
 					return TransferResult.ErrNotEnoughSpaceOnDevice;
-				return TransferResult.ErrCopyWriteFailed;
-			}
-			catch (Exception e)
-			{
-				Console.WriteLine("_transferFile : {0} -> {1} failed : {2}", aFilename, aTarget, e.Message);
 				return TransferResult.ErrCopyWriteFailed;
 			}
 			if (ib_cancelTransfer)
