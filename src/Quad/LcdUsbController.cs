@@ -135,13 +135,13 @@ namespace Quad
 		bool   m_bWorkerActive = false;
 		bool   m_bTerminateRequested = false;
 		
-		static ManualResetEvent m_Terminate  = new ManualResetEvent(false);
-		static ManualResetEvent m_TerminateD = new ManualResetEvent(false);
+		ManualResetEvent m_Terminate  = new ManualResetEvent(false);
+		ManualResetEvent m_TerminateD = new ManualResetEvent(false);
 				
-		static ManualResetEvent m_LcdCommand = new ManualResetEvent(false);
+		ManualResetEvent m_LcdCommand = new ManualResetEvent(false);
 		Mutex  m_ControlMutex = new Mutex();
 		
-		static ManualResetEvent m_UsbCommand = new ManualResetEvent(false);
+		ManualResetEvent m_UsbCommand = new ManualResetEvent(false);
 		
 		String is_lastErrorMessage = "";
 		
@@ -323,14 +323,18 @@ namespace Quad
 					case 2: // USBCMD - USBCMD - USBCMD - USBCMD - USBCMD - USBCMD - USBCMD - USBCMD
 						
 						m_ControlMutex.WaitOne();
+						bool lb_switched = true;
 
 						// No need to do Select if it's already selected.
 						if ( (ii_CurrentSelectedUsb != ii_NewSelectedUsb) || 
 							  (ii_NewSelectedUsb == eUsbPort.UsbNone) )
 						{
-							_luc_SelectUsbPort(ii_NewSelectedUsb);
+							lb_switched = _luc_SelectUsbPort(ii_NewSelectedUsb);
 						}
 						
+						// nothing switched : the current port stays
+						if (!lb_switched)
+							ii_NewSelectedUsb = ii_CurrentSelectedUsb;
 						ii_CurrentSelectedUsb = ii_NewSelectedUsb;
 						
 						m_UsbCommand.Reset();
@@ -342,8 +346,8 @@ namespace Quad
 						if (WorkerStateChangeCallback != null)
 						{
 							WorkerStateChangeCallback(
-								eWorkerState.CWS_UsbSelected,
-								"USB Port " + ii_CurrentSelectedUsb.ToString() + " selected",
+								lb_switched ? eWorkerState.CWS_UsbSelected : eWorkerState.CWS_SerialConnectionError,
+								"USB Port " + ii_CurrentSelectedUsb.ToString() + (lb_switched ? " selected" : " kept, select failed : " + is_lastErrorMessage),
 								ii_CurrentSelectedUsb
 							);
 						}

@@ -73,6 +73,13 @@ namespace Quad.Tests
 					Thread.Sleep(100);
 			}
 			controller.shutdown(true);
+			
+			// a controller made after another was shut down runs as well
+			controller = new LcdUsbController(config, _callback);
+			WaitFor(LcdUsbController.eWorkerState.CWS_Started);
+			Assert.True(controller.SelectUsbPort(LcdUsbController.eUsbPort.UsbPort1));
+			Assert.Equal(LcdUsbController.eUsbPort.UsbPort1, WaitFor(LcdUsbController.eWorkerState.CWS_UsbSelected));
+			controller.shutdown(true);
 			close(master);
 			string bytes = seen.ToString();
 			Assert.StartsWith("\u000c" + clock, bytes);
