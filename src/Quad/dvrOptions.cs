@@ -1057,7 +1057,14 @@ namespace Quad
 			if (ib_open)
 			{
 				logAll(logLevels.LEVEL_INFO, "Log Closed");
-				close();
+				try
+				{
+					close();
+				}
+				catch
+				{
+					// the collector may have finalized the stream first
+				}
 			}
 		} // end destructor
 
