@@ -147,6 +147,7 @@ namespace Quad
 			object lx_obj=lx_key.GetValue(a_keyName);			
 
 			if (null==lx_obj) {
+				lx_key.Close();
 				return a_default;
 			}
 			lx_value=lx_obj.ToString();
@@ -174,6 +175,7 @@ namespace Quad
 						return true;
 					} catch (Exception e2) {
 						MessageBox.Show("deleteKey(" + a_keyPath + ", " + a_keyName + ")\nError 1: " + e.Message + "\nError 2: " + e2.Message, e2.Source);
+						if (null!=lx_key) lx_key.Close();
 						return false;
 					}
 			}
@@ -297,7 +299,7 @@ namespace Quad
 		public static ulong getDWORD(ZENMEREX_REGKEY regKey, string a_keyPath, string a_keyName, long a_default) {
 			ulong lx_retval;
 			string lx_temp=getString(regKey, a_keyPath, a_keyName, a_default.ToString());
-			lx_retval=Convert.ToUInt32(lx_temp);
+			lx_retval=unchecked((uint)Convert.ToInt64(lx_temp));
 			return lx_retval;
 		}
 		/// <summary>
@@ -311,7 +313,7 @@ namespace Quad
 		public static ulong getDWORD(string regKey, string a_keyPath, string a_keyName, long a_default) {
 			ulong lx_retval;
 			string lx_temp=getString(regKey, a_keyPath, a_keyName, a_default.ToString());
-			lx_retval=Convert.ToUInt32(lx_temp);
+			lx_retval=unchecked((uint)Convert.ToInt64(lx_temp));
 			return lx_retval;
 		}
 		/// <summary>
@@ -326,7 +328,7 @@ namespace Quad
 		public static ulong getDWORD(ZENMEREX_REGKEY regKey, string a_keyPath, string a_keyName) {			
 			ulong lx_retval;
 			string lx_temp=getString (regKey, a_keyPath, a_keyName, "0");
-			lx_retval=Convert.ToUInt32(lx_temp);
+			lx_retval=unchecked((uint)Convert.ToInt64(lx_temp));
 			return lx_retval;
 		}
 		/// <summary>
@@ -341,7 +343,7 @@ namespace Quad
 		public static ulong getDWORD(string regKey, string a_keyPath, string a_keyName) {
 			ulong lx_retval;
 			string lx_temp=getString (regKey, a_keyPath, a_keyName, "0");
-			lx_retval=Convert.ToUInt32(lx_temp);
+			lx_retval=unchecked((uint)Convert.ToInt64(lx_temp));
 			return lx_retval;
 		}
 
