@@ -9,7 +9,7 @@ namespace Quad
 	{
 		public delegate void cb_emCallback(eWorkerState signalledState, string StatusMessage, object obj);		
 		
-		private static PelnoVo.ZenbetecFifoQueue m_QueueCommand = new PelnoVo.ZenbetecFifoQueue();
+		private PelnoVo.ZenbetecFifoQueue m_QueueCommand = new PelnoVo.ZenbetecFifoQueue();
 		private Mutex m_ControlMutex = new Mutex();
 		private ManualResetEvent m_Terminate = new ManualResetEvent(false);
 		private ManualResetEvent m_TerminateD = new ManualResetEvent(false);
@@ -76,6 +76,7 @@ namespace Quad
 		{
 			ix_encoders = new Encoder_73fifty[MAX_ENCODERS];
 			for (int i=0; i<MAX_ENCODERS; i++) ix_encoders[i] = null;
+			m_QueueCommand.Clear();			// remove all commands;
 			m_WorkerThread = new Thread(this._EncoderManagerWorker);
 			m_WorkerThread.SetApartmentState(ApartmentState.MTA);
 			m_bWorkerActive = true;
@@ -115,7 +116,6 @@ namespace Quad
 			int encIx = 0;
 			m_bWorkerActive = true;
 			m_bTerminateRequested = false;
-			m_QueueCommand.Clear();			// remove all commands;
 			string sfile,tfile;
 			int r;
 
@@ -707,7 +707,7 @@ namespace Quad
 							if (cpy.markedForDelete) {
 								r = ix_encoders[encIx].DeleteVideoFile(cpy.encoderFilename);
 								if (r!=-1){
-									emProgress ep = new emProgress(encoderId, cpy.encoderFilename, false, "", 0, 0);
+									emProgress ep = new emProgress(encoderId, cpy.encoderFilename, true, "", 0, 0);
 									cpy.deletedFrom7350 = true;
 									cpy.isNew = false;
 									cpy.markedForDelete = false;
@@ -715,10 +715,10 @@ namespace Quad
 									if (managerStatusCallback != null)
 										managerStatusCallback(eWorkerState.E7350_VideoDeleted, "73fifty VIDEO deleted", ep);											
 								} else {
-									emProgress ep = new emProgress(encoderId, cpy.encoderFilename, false, "", 0, 0);
+									emProgress ep = new emProgress(encoderId, cpy.encoderFilename, true, "", 0, 0);
 									Console.WriteLine("_EncoderManagerWorker DELETE : 73fifty video delete failed {0}", cpy.encoderFilename); 
 									if (managerStatusCallback != null)
-										managerStatusCallback(eWorkerState.E7350_ImageDeleteFailed, "73fifty VIDEO delete failed", ep);											
+										managerStatusCallback(eWorkerState.E7350_VideoDeleteFailed, "73fifty VIDEO delete failed", ep);											
 								}
 							}
 						}
