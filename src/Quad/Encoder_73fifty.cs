@@ -129,11 +129,13 @@ namespace Quad
 				return TransferResult.ErrFileNotOnEncoder;
 			}
 			ib_cancelTransfer = false;
+			bool lb_targetCreated = false;
 			try
 			{
 				using (FileStream src = File.OpenRead(source))
 				using (FileStream dst = new FileStream(aTarget, FileMode.Create, FileAccess.Write))
 				{
+					lb_targetCreated = true;
 					byte[] buffer = new byte[TRANSFER_CHUNK];
 					long done = 0;
 					int n;
@@ -149,6 +151,9 @@ namespace Quad
 			catch (Exception e)
 			{
 				Console.WriteLine("_transferFile : {0} -> {1} failed : {2}", aFilename, aTarget, e.Message);
+				// a part copy must not pass for a whole one
+				if (lb_targetCreated)
+					try { File.Delete(aTarget); } catch { }
 				// ERROR_HANDLE_DISK_FULL or ERROR_DISK_FULL
 				int err = e.HResult & 0xFFFF;
 				if (e is IOException && (err == 39 || err == 112))
