@@ -6,7 +6,7 @@ using Microsoft.Win32;
 using Quad;
 using Xunit;
 
-// the managers share one command queue: one test at a time
+// the tests share one registry key: one test at a time
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Quad.Tests
