@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Quad;
 using PelnoVo;
 
 namespace Quad
@@ -362,16 +361,16 @@ namespace Quad
 						Console.WriteLine("_EncoderManagerWorker SCAN : 73fifty file refresh started");
 						if (managerStatusCallback != null)
 						{
-							int messages = ix_encoders[encIx].imageFileList.Count+ix_encoders[encIx].videoFileList.Count;
-							managerStatusCallback(eWorkerState.E7350_FileListLoading, "73fifty file refresh started", messages);
+							int fileCount = ix_encoders[encIx].imageFileList.Count+ix_encoders[encIx].videoFileList.Count;
+							managerStatusCallback(eWorkerState.E7350_FileListLoading, "73fifty file refresh started", fileCount);
 						}
 						if (ix_encoders[encIx].RefreshFileList()) {
-							int messages = ix_encoders[encIx].imageFileList.Count+ix_encoders[encIx].videoFileList.Count;
+							int fileCount = ix_encoders[encIx].imageFileList.Count+ix_encoders[encIx].videoFileList.Count;
 							m_encoderStateScanning = false;
-							Console.WriteLine("_EncoderManagerWorker SCAN : 73fifty file refresh successful {0} files found", messages);
+							Console.WriteLine("_EncoderManagerWorker SCAN : 73fifty file refresh successful {0} files found", fileCount);
 							if (managerStatusCallback != null)
 							{
-								managerStatusCallback(eWorkerState.E7350_FileListLoaded, "73fifty file refresh successful", messages);
+								managerStatusCallback(eWorkerState.E7350_FileListLoaded, "73fifty file refresh successful", fileCount);
 							}
 						} else {
 							m_encoderStateScanning = false;
@@ -1140,7 +1139,7 @@ namespace Quad
 				isVideo = aIsVideo;
 				fileSize = aSize;
 				fileSaved = aSaved;
-				if (aSize>0) percentage = (100.0*aSaved/(double)aSize); else percentage = 0.0;
+				if (aSize>0) percentage = (100.0*aSaved/aSize); else percentage = 0.0;
 			}
 		}
 
