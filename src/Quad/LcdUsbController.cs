@@ -147,18 +147,14 @@ namespace Quad
 		
 		public LcdUsbController()
 		{ 
-			SerialConfig d = new SerialConfig();
-
-			_LcdUsbController(d);
+			_LcdUsbController(new SerialConfig());
 		}
 		
 		public LcdUsbController(cb_controllerCallback callback)
 		{ 
-			SerialConfig d = new SerialConfig();
-			
 			WorkerStateChangeCallback += callback;
 
-			_LcdUsbController(d);
+			_LcdUsbController(new SerialConfig());
 		}
 
 		public LcdUsbController(SerialConfig aSerialConfig)
@@ -450,7 +446,7 @@ namespace Quad
 
 		bool LcdWriteLine(string a_message, int lineNo)
 		{
-			String LCD_SelectLine, LCD_Message;
+			String LCD_Message;
 			
 			if (!ib_isSerialOpen)
 				return false;
