@@ -107,8 +107,7 @@ namespace Quad
 		{
 			get
 			{
-				long l1 = DateTime.Now.ToFileTimeUtc() / 100000000;
-				return (int )l1;
+				return (int)(DateTime.Now.ToFileTimeUtc() / 100000000);
 			}
 		}
 
@@ -283,9 +282,9 @@ namespace Quad
 
 		// main status data
 		public string gs_module_name = "H7350";
-		public string gs_module_version = "6.04.11";
-		public string gs_module_date = "11 April 2016";
-		public string gs_product_name = "H7350 - 73Fifty Harvester";
+		public string gs_module_version = productVersion;
+		public string gs_module_date = productDate;
+		public string gs_product_name = productName;
 		public string gs_licensed_to = "PelnoVo Marine";
 
 		public long gl_powerOnHours = 0;
